@@ -21,6 +21,7 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
             var factories = context.ValueProviderFactories;
             factories.RemoveType<FormValueProviderFactory>();
             factories.RemoveType<JQueryFormValueProviderFactory>();
+            factories.RemoveType<FormFileValueProviderFactory>();
         }
 
         public void OnResourceExecuted(ResourceExecutedContext context)
