@@ -42,8 +42,7 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Helpers
         {
             return contentDisposition != null
                 && contentDisposition.DispositionType.Equals("form-data")
-                && string.IsNullOrEmpty(contentDisposition.FileName.Value)
-                && string.IsNullOrEmpty(contentDisposition.FileNameStar.Value);
+                && !HasFileContentDisposition(contentDisposition);
         }
 
         /// <summary>
