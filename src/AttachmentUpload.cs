@@ -47,13 +47,23 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
         }
 
         /// <summary>
-        /// The copy runs before any check, and the mime type comes from the extension alone.
+        /// The copy runs before any check, and the mime type comes from the extension alone. As in
+        /// multipart mode, the saved file is closed at the end and deleted when the upload is
+        /// rejected.
         /// </summary>
         public async Task<AttachmentResponse<Guid>> Proccess(Stream file, string aggregate, string aggregateId, string name, string extension, string description)
         {
-            var path = await _fileManager.CopyFromAsync(file);
-            var mimeType = MimeMappingHelper.GetMimeType(extension);
-            return await AddAttachmentAsync(file, aggregate, aggregateId, name, mimeType, extension, path, description);
+            using (_fileManager)
+            {
+                var path = await _fileManager.CopyFromAsync(file);
+                var mimeType = MimeMappingHelper.GetMimeType(extension);
+                var response = await AddAttachmentAsync(file, aggregate, aggregateId, name, mimeType, extension, path, description);
+
+                if (response.Invalid)
+                    _fileManager.Discard();
+
+                return response;
+            }
         }
 
         private async Task<AttachmentResponse<Guid>> AddAttachmentAsync(Stream fileStream, string aggregate, string aggregateId, string name, string mimeType, string extension, string path, string description)
@@ -127,6 +137,8 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
                     catch (InvalidDataException error)
                     {
                         response.AddNotification("File", error.Message);
+                        // A second file section throws after the first file is saved; delete it.
+                        _fileManager.Discard();
                         return response;
                     }
 

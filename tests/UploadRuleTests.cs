@@ -20,13 +20,13 @@ public class UploadRuleTests : IClassFixture<UploadHost>
     }
 
     [Theory]
-    [InlineData("extension", "File", "Extensão não permitida. Extensões permitidas: .txt, .pdf, .png", 0)]
-    [InlineData("size", "File", "Arquivo inválido. Tamanho máximo permitido: 100 bytes", 0)]
-    [InlineData("aggregateId", "AggregateId", "É obrigatório informar o identificador do agregado", 0)]
-    [InlineData("empty", "File", "É obrigatório enviar um arquivo", 0)]
-    [InlineData("boundary", "File", "O limite (boundary) do conteúdo multipart não foi informado.", 0)]
-    [InlineData("two files", "File", "O Upload deve conter apenas um arquivo por vez.", 1)]
-    public async Task RejectedUploadAnswers400WithItsNotification(string rejected, string key, string message, int filesLeft)
+    [InlineData("extension", "File", "Extensão não permitida. Extensões permitidas: .txt, .pdf, .png")]
+    [InlineData("size", "File", "Arquivo inválido. Tamanho máximo permitido: 100 bytes")]
+    [InlineData("aggregateId", "AggregateId", "É obrigatório informar o identificador do agregado")]
+    [InlineData("empty", "File", "É obrigatório enviar um arquivo")]
+    [InlineData("boundary", "File", "O limite (boundary) do conteúdo multipart não foi informado.")]
+    [InlineData("two files", "File", "O Upload deve conter apenas um arquivo por vez.")]
+    public async Task RejectedUploadAnswers400WithItsNotification(string rejected, string key, string message)
     {
         HttpContent content = rejected switch
         {
@@ -46,7 +46,7 @@ public class UploadRuleTests : IClassFixture<UploadHost>
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         var notification = Assert.Single(JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.EnumerateArray());
         Assert.Equal((key, message), (notification.GetProperty("key").GetString(), notification.GetProperty("message").GetString()));
-        Assert.Equal(before + filesLeft, _host.SavedFileCount());
+        Assert.Equal(before, _host.SavedFileCount());
     }
 
     [Fact]
