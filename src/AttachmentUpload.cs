@@ -76,10 +76,10 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
             // bytes and fails here.
             if (fileStream == null)
                 response.AddNotification("File", "É obrigatório enviar um arquivo");
-            else if (!(fileStream.Length > 0))
+            else if (fileStream.Length <= 0)
                 response.AddNotification("File", "Arquivo não encontrado ou está vazio");
             else if (fileStream.Length > _options.AllowedMaxFileSize)
-                response.AddNotification("File", "Arquivo inválido. Tamanho máximo permitido: " + string.Join(", ", _options.AllowedMaxFileSize) + " bytes");
+                response.AddNotification("File", "Arquivo inválido. Tamanho máximo permitido: " + _options.AllowedMaxFileSize + " bytes");
 
             if (response.Invalid)
                 return response;

@@ -75,7 +75,7 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
                 $"{time.Year}{time.Month.ToString().PadLeft(2, '0')}",
                 $"{time.Year}{time.Month.ToString().PadLeft(2, '0')}{time.Day.ToString().PadLeft(2, '0')}");
 
-            var fileName = $"{Guid.NewGuid().ToString()}.blob";
+            var fileName = $"{Guid.NewGuid()}.blob";
 
             var filePath = Path.Combine(fileDir, fileName);
 
@@ -84,7 +84,7 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
 
             _fileStream = new FileStream(filePath, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.SequentialScan);
 
-            var maxFileSize = (long)_options.AllowedMaxFileSize;
+            var maxFileSize = _options.AllowedMaxFileSize;
             // Copies at most max plus one bytes, so an oversized upload shows up by its Length
             // without being saved whole. A max of 1000 gives 1001, a negative max gives 1, and
             // long.MaxValue leaves the copy unbounded.

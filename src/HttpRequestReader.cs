@@ -87,7 +87,7 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
                         // A second file section throws, and the first file is already saved by
                         // then.
                         if (_fileInfo != null)
-                            throw new InvalidDataException($"O Upload deve conter apenas um arquivo por vez.");
+                            throw new InvalidDataException("O Upload deve conter apenas um arquivo por vez.");
 
                         // The extension is lowercased but the allowed list is not, so entries must
                         // be lowercase to match; a null extension never matches.
