@@ -124,7 +124,7 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
                 // IFileManager and closes the saved file stream.
                 using (_httpRequestReader)
                 {
-                    HttpRequestFileInfo fileInfos;
+                    HttpRequestFileInfo fileInfo;
 
                     try
                     {
@@ -132,7 +132,7 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
                         // sections with these extensions and later calls return cached results.
                         // Only InvalidDataException becomes a notification; a non-multipart body
                         // throws a plain Exception.
-                        fileInfos = await _httpRequestReader.ReadFile(request, _options.AllowedExtensions);
+                        fileInfo = await _httpRequestReader.ReadFile(request, _options.AllowedExtensions);
                     }
                     catch (InvalidDataException error)
                     {
@@ -148,9 +148,9 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
                     // leaving null.
                     var aggregateAttachmentId = aggregateId ?? formData.GetValueOrDefault("aggregateId");
 
-                    // With no file section, fileInfos and the stream are null and the path is
+                    // With no file section, fileInfo and the stream are null and the path is
                     // empty, so validation reports a missing file.
-                    response = await AddAttachmentAsync(fileStream, aggregate, aggregateAttachmentId, fileInfos?.Name, fileInfos?.MimeType, fileInfos?.Extension, _fileManager.GetPath() ?? "", formData.GetValueOrDefault("description"));
+                    response = await AddAttachmentAsync(fileStream, aggregate, aggregateAttachmentId, fileInfo?.Name, fileInfo?.MimeType, fileInfo?.Extension, _fileManager.GetPath() ?? "", formData.GetValueOrDefault("description"));
 
                     // Deletes the saved file so a rejected upload leaves nothing on disk.
                     if (response.Invalid)

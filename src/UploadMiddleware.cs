@@ -25,15 +25,15 @@ namespace Brirelia.BuildingBlocks.NotesAndAttachments.AspNetCore.Attachment
         /// </summary>
         private readonly TemplateMatcher _requestMatcher;
 
-        public UploadMiddleware(RequestDelegate next, ILoggerFactory logger, IOptions<AttachmentsOptions> optionsAccessor) : this(next, logger, optionsAccessor.Value)
+        public UploadMiddleware(RequestDelegate next, ILoggerFactory loggerFactory, IOptions<AttachmentsOptions> optionsAccessor) : this(next, loggerFactory, optionsAccessor.Value)
         {
         }
 
-        public UploadMiddleware(RequestDelegate next, ILoggerFactory logger, AttachmentsOptions options)
+        public UploadMiddleware(RequestDelegate next, ILoggerFactory loggerFactory, AttachmentsOptions options)
         {
             _next = next;
             _options = options;
-            _logger = logger.CreateLogger<UploadMiddleware>();
+            _logger = loggerFactory.CreateLogger<UploadMiddleware>();
             var template = TemplateParser.Parse(options.RouteTemplate);
             _requestMatcher = new TemplateMatcher(template, new RouteValueDictionary());
         }
