@@ -11,12 +11,12 @@ using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
-public class UploadJobTests : IClassFixture<UploadHost>
+public class UploadTests : IClassFixture<UploadHost>
 {
     private readonly UploadHost _host;
     private readonly byte[] _content = Encoding.UTF8.GetBytes("conteúdo do anexo");
 
-    public UploadJobTests(UploadHost host)
+    public UploadTests(UploadHost host)
     {
         _host = host;
     }
